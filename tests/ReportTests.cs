@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// One owner's data for the reports: two shows in March 2025 in two rooms, one of them paid by
+/// cachet, four reservations (one ticket refunded, two duplicates), two payment methods, two
+/// journal entries, two people in the teams and a company.
+/// </summary>
+public class ReportData
+{
+    public int owner = Harness.NewOwner();
+
+    public ReportData()
+    {
+        int r1 = Harness.Add(owner, "rooms", ("name", "Grande salle"), ("shortname", "GS"), ("capacity", "Places:100;Repas:30;Boissons:50"));
+        int r2 = Harness.Add(owner, "rooms", ("name", "Petite salle"), ("shortname", "PS"), ("capacity", "Places:40"));
+        int u1 = Harness.Add(owner, "users", ("firstname", "Bruno"), ("lastname", "Petit" + owner), ("status", "ACTOR"), ("titre", "M."), ("nationalite", "Française"), ("numss", "1"), ("numcongesspectacle", "2"), ("datenaissance", "01/01/1990"), ("lieunaissance", "Lyon"), ("postaladd", "Lyon"));
+        int u2 = Harness.Add(owner, "users", ("firstname", "Chloé"), ("lastname", "Durand"), ("status", "REGIS"));
+        int s1 = Harness.Add(owner, "shows", ("showname", "Alpha"), ("dt", "2025-03-03 20:00:00"), ("room", r1), ("status", "cachet"), ("internalid", "A1"),
+            ("prices", "Plein:11:0:0;Réduit:5,5:0:0;Repas:22:1:0;Boisson:3.3:2:0"), ("tva", "10"), ("dauteur", 10), ("peoples", u1 + ":2:118:Comédien:1;" + u2 + ":8:0:Régisseur:1"));
+        int s2 = Harness.Add(owner, "shows", ("showname", "Beta"), ("dt", "2025-03-04 19:00:00"), ("room", r2), ("status", "location"), ("internalid", "B1"),
+            ("prices", "Plein:21,1:0:0"), ("tva", "5.5"), ("peoples", u1 + ":10:0:Comédien:1"));
+        int p1 = Harness.Add(owner, "pms", ("title", "Carte"), ("fixedvalue", 0));
+        int p2 = Harness.Add(owner, "pms", ("title", "Chèque culture"), ("fixedvalue", 10));
+        Harness.Add(owner, "reserves", ("showid", s1), ("date", "2025-03-01 10:00:00"), ("origin", "web"), ("types", "0;0;1;2;3"), ("tpayd", "52.8$" + p1 + "$d$x"));
+        Harness.Add(owner, "reserves", ("showid", s1), ("date", "2025-03-02 10:00:00"), ("types", "0;0"), ("refunded", "0;1"), ("tpayd", "10$" + p2 + "$d$x;1$" + p1 + "$d$x"));
+        Harness.Add(owner, "reserves", ("showid", s2), ("date", "2025-03-02 11:00:00"), ("origin", "web"), ("types", "0;0"), ("tpayd", "42.2$" + p1 + "$d$x"));
+        Harness.Add(owner, "reserves", ("showid", s2), ("date", "2025-03-02 12:00:00"), ("origin", "web"), ("types", "0;0"), ("tpayd", "15$" + p2 + "$d$x"));
+        Harness.Add(owner, "journaux", ("timestamp", "2025-03-01 12:00:00"), ("ttc", 52.8), ("reason", "Vente"));
+        Harness.Add(owner, "journaux", ("timestamp", "2025-04-02 12:00:00"), ("ttc", 5), ("reason", "Hors période"));
+        Harness.Add(owner, "companies", ("infocontrat1", "Compagnie " + owner), ("infocontrat2", "b"), ("infocontrat3", "c"), ("infocontrat4", "d"), ("infocontrat5", "e"), ("infocontrat6", "f"), ("infocontrat7", "g"));
+    }
+}
+
+public class ReportTests : IClassFixture<ReportData>
+{
+    readonly ReportData data;
+
+    public ReportTests(ReportData data)
+    {
+        this.data = data;
+    }
+
+    /// <summary>Runs report type as a person would, signed in with status, and returns its text.</summary>
+    string report(int type, string status = "STATS2", string start = "01/03/2025 00:00:00", string end = "31/03/2025 23:59:59")
+    {
+        Harness.SignIn(data.owner, status);
+        Harness.Run("open stats2");
+        Harness.Run("set startdatefilter " + start, "set enddatefilter " + end, "choose type " + type, "press stats2.refresh");
+        return results();
+    }
+
+    /// <summary>The results once the run asked for has ended.</summary>
+    static string results()
+    {
+        stats2 s = Harness.Get<stats2>("stats2");
+        Func<string, bool> flag = name => (bool)typeof(stats2).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+        Harness.Until(() => !flag("pleaserefresh") && !flag("inrefresh"));
+        return Harness.Get<TMP_InputField>("results").text;
+    }
+
+    [Fact]
+    public void TicketReportsLeaveRefundsOutAndFilterOnCachet()
+    {
+        string r = report(1);
+        Assert.Contains("Remarque : des remboursements existent", r);
+        Assert.Contains("Total global HT: 138,00€", r);
+        Assert.Contains("Total global TTC: 148,20€", r);
+        Assert.Contains("Total repas : 1 (22,00€ TTC)", r);
+        Harness.Run("press stats2.oncopy");
+        Assert.DoesNotContain("<color", GUIUtility.systemCopyBuffer);
+        Assert.Contains("Total global TTC: 148,20€", GUIUtility.systemCopyBuffer);
+
+        r = report(13);
+        Assert.StartsWith("1 spectacle(s)", r);
+        Assert.Contains("Total global TTC: 38,50€", r);
+        Assert.Contains("Total global droits d'auteur : 3,85€", r);
+    }
+
+    [Fact]
+    public void PaymentReportTotalsEachMethodAndWarns()
+    {
+        string r = report(2);
+        Assert.Contains("Chèque culture 1x10,00=10,00€", r);
+        Assert.Contains("Des doublons de réservation existent", r);
+        Assert.Contains("montant anormal pour ce moyen de paiement\r\nChèque culture 15,00€", r);
+        Assert.Contains("*** Total: 121,00€", r);
+    }
+
+    [Fact]
+    public void JournalReportKeepsTheEntriesInsideTheDates()
+    {
+        string r = report(3);
+        Assert.Contains("ttc=52,8", r);
+        Assert.Contains("raison=Vente", r);
+        Assert.DoesNotContain("Hors période", r);
+    }
+
+    [Fact]
+    public void StaffReportListsEachPersonsShowsAndAmounts()
+    {
+        string r = report(4);
+        Assert.Contains("Bruno Petit" + data.owner + "</color>\n<color=blue>Alpha 03/03/2025 20:00:00</color>\n<color=purple>Cachet 118€</color>", r);
+    }
+
+    [Fact]
+    public void DailyReportGivesEachDaysTakings()
+    {
+        string r = report(7, "STATS2", "01/03/2025 00:00:00", "04/03/2025 23:59:59");
+        Assert.Contains("1 mars 2025 Montant TTC=52,8, Nb places=3", r);
+        Assert.Contains("2 mars 2025 Montant TTC=95,4, Nb places=5", r);
+        Assert.Contains("Total:  Montant TTC=148,2, Nb places=8", r);
+    }
+
+    [Fact]
+    public void HoursReportCountsHoursAndCachets()
+    {
+        string r = report(8);
+        Assert.Contains("Heures totales: 18,00\nTotal cachets: 1,5", r);
+        Assert.Contains("7,50 H", r);
+    }
+
+    [Fact]
+    public void ContractReportWarnsAndWritesTheContract()
+    {
+        DateTime start = DateTime.Now.AddSeconds(-1);
+        // Companies are fetched once per run of the program: start from none, as a new run would.
+        Scenes.cloud.p_companies.Clear();
+        string r = report(9);
+        Assert.Contains("Chloé Durand: Numéro sécurité sociale non documenté", r);
+        Assert.DoesNotContain("Bruno Petit" + data.owner + ":", r);
+        string contract = null;
+        Harness.Until(() => (contract = new DirectoryInfo(Path.GetTempPath()).GetFiles("*.txt").Where(f => f.LastWriteTime >= start)
+            .Select(f => File.ReadAllText(f.FullName)).FirstOrDefault(t => t.Contains("Nom : Petit" + data.owner))) != null);
+        Assert.StartsWith("Contrat d'engagement - artiste dramatique", contract);
+        Assert.Contains("Information 1 : Compagnie " + data.owner, contract);
+        Assert.Contains("Cachets : - 1,5 cachets de 118 euros bruts,", contract);
+    }
+
+    [Fact]
+    public void SacemAccountIsLockedToItsSheet()
+    {
+        report(16, "SACEM", "01/01/2024 00:00:00", "31/12/2099 23:59:59");
+        Assert.False(Player.Find("type").activeSelf);
+        Assert.False(Player.Find("copybutton").activeSelf);
+        Assert.Equal("1/1/2025 00:00:00", Harness.Get<UnityEngine.UI.InputField>("startdatefilter").text);
+        string r = Harness.Get<TMP_InputField>("resultsbasictext").text;
+        Assert.Contains("Alpha GS 03/03/2025 20:00:00", r);
+        Assert.DoesNotContain("Beta", r);
+        Assert.Contains("Jauge:\n100", r);
+        Assert.Contains("Recette HT:\n35,00€\nNombre de payants:\n4\nNombre de gratuits:\n0", r);
+    }
+
+    [Fact]
+    public void TypeZeroEndsWithNoResultAndBackOpensTheMenu()
+    {
+        Assert.EndsWith("\nAucun résultat!", report(0));
+        Harness.Run("press stats2.onback");
+        Assert.Throws<ArgumentException>(() => Player.Find("stats2"));
+    }
+
+    [Fact]
+    public void AFailedRequestEndsTheRunAndTheNextRunWorks()
+    {
+        report(0);
+        Scenes.cloud.url = "http://127.0.0.1:9/";
+        try
+        {
+            Harness.Run("choose type 1", "press stats2.refresh");
+            Assert.Equal("Erreur à la récupération de la liste de suivi caisse", results());
+        }
+        finally
+        {
+            Scenes.cloud.url = Harness.url;
+        }
+        Harness.Run("press stats2.refresh");
+        Assert.EndsWith("Fait!", results());
+    }
+}
