@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Net.Http;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -37,7 +35,7 @@ public class CloudTests
     [Fact]
     public void CloudCheckWritesThenReadsTheValue()
     {
-        new HttpClient().PostAsync(Harness.url + "setglobal", new FormUrlEncodedContent(new Dictionary<string, string> { { "name", "toto" }, { "value", "before" } })).Wait();
+        Harness.Post("setglobal", ("name", "toto"), ("value", "before"));
         Harness.Run("open testpcloud", "press testpcloud.ontestwriteglobal");
         Harness.Until(() => Harness.log.ToString().Contains("onwok:ok"));
         Harness.Run("press testpcloud.ontestreadglobal");

@@ -24,16 +24,19 @@ public static class Harness
 
     public static int NewOwner() => Random.Shared.Next(1000, int.MaxValue);
 
+    /// <summary>Sends a request to the backend and returns its reply.</summary>
+    public static string Post(string op, params (string, object)[] fields)
+    {
+        HttpResponseMessage r = http.PostAsync(url + op, new FormUrlEncodedContent(fields.ToDictionary(f => f.Item1, f => Convert.ToString(f.Item2, CultureInfo.InvariantCulture)))).Result;
+        string body = r.Content.ReadAsStringAsync().Result;
+        Assert.True(r.IsSuccessStatusCode, body);
+        return body;
+    }
+
     /// <summary>Stores a row through the backend and returns its id.</summary>
     public static int Add(int owner, string table, params (string, object)[] fields)
     {
-        Dictionary<string, string> form = fields.ToDictionary(f => f.Item1, f => Convert.ToString(f.Item2, CultureInfo.InvariantCulture));
-        form["table"] = table;
-        form["owner"] = owner.ToString();
-        HttpResponseMessage r = http.PostAsync(url + "add", new FormUrlEncodedContent(form)).Result;
-        string body = r.Content.ReadAsStringAsync().Result;
-        Assert.True(r.IsSuccessStatusCode, body);
-        return int.Parse(body);
+        return int.Parse(Post("add", fields.Append(("table", table)).Append(("owner", owner)).ToArray()));
     }
 
     /// <summary>Runs typed commands as the player does, one a frame, then lets a frame pass.</summary>
