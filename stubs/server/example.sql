@@ -1,4 +1,4 @@
--- Example data for the account of owner 1: sign in as admin / admin (all rights), regie / regie
+-- Example data for the backend stand-in, account of owner 1: sign in as admin / admin (all rights), regie / regie
 -- (a technician) or sacem / sacem (the SACEM sheet only). Load it again at will: rows are replaced.
 REPLACE INTO users (id, owner, name, password, firstname, lastname, status, titre, nationalite, numss, numcongesspectacle, datenaissance, lieunaissance, postaladd) VALUES
  (1, 1, 'admin', 'admin', 'Alice', 'Martin', 'ALL;STATS2', 'Madame', 'Française', '2850175001001', 'CS1001', '01/01/1985', 'Paris', '1 place du Théâtre, 75001 Paris'),
