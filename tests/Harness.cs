@@ -22,6 +22,12 @@ public static class Harness
     /// <summary>What Debug.Log wrote, kept from the start of the run.</summary>
     public static readonly StringWriter log = new StringWriter();
 
+    static Harness()
+    {
+        System.Console.SetOut(log);
+        Scenes.Init(url);
+    }
+
     public static int NewOwner() => Random.Shared.Next(1000, int.MaxValue);
 
     /// <summary>Sends a request to the backend and returns its reply.</summary>
@@ -42,11 +48,6 @@ public static class Harness
     /// <summary>Runs typed commands as the player does, one a frame, then lets a frame pass.</summary>
     public static void Run(params string[] commands)
     {
-        if (Scenes.cloud == null)
-        {
-            System.Console.SetOut(log);
-            Scenes.Init(url);
-        }
         foreach (string command in commands)
             Frames(1 + (int)(Player.Execute(command) * 60));
         Frames(1);
