@@ -40,9 +40,7 @@ public static class Scenes
 
     static T add<T>(string name, Transform parent = null) where T : Component
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent);
-        return go.AddComponent<T>();
+        return empty(name, true, parent).AddComponent<T>();
     }
 
     static GameObject empty(string name, bool active = true, Transform parent = null)
