@@ -12,18 +12,15 @@ using UnityEngine.UI;
 public static class Scenes
 {
     public static readonly string[] names = { "login", "menu", "stats2", "theagenda", "testpcloud", "teamlist", "status" };
-    public static pcloud cloud;
+    static string url;
 
     /// <summary>
-    /// Makes the one pcloud of the run, lays the contract tool and its templates where stats2
-    /// looks for them, and hands scene loading to Build.
+    /// Keeps the backend's URL for the pcloud of each scene, lays the contract tool and its
+    /// templates where stats2 looks for them, and hands scene loading to Build.
     /// </summary>
     public static void Init(string url)
     {
-        GameObject go = new GameObject("cloud");
-        cloud = go.AddComponent<pcloud>();
-        cloud.url = url;
-        UnityEngine.Object.DontDestroyOnLoad(go);
+        Scenes.url = url;
         Engine.sceneloader = Build;
         // The theatre's machines run in French: stats2 reads with the current culture the dates it
         // writes in fr-FR.
@@ -74,8 +71,11 @@ public static class Scenes
         return cd;
     }
 
+    /// <summary>Builds scene n with a pcloud of its own, as each Unity scene holds its own objects.</summary>
     public static void Build(int n)
     {
+        pcloud cloud = add<pcloud>("cloud");
+        cloud.url = url;
         switch (n)
         {
             case 0:
@@ -147,6 +147,12 @@ public static class Scenes
                 row.ddfunction = dropdown("ddfunction", row.transform);
                 row.tgok = add<Toggle>("tgok", row.transform);
                 t.itemmodel = row.gameObject;
+                // The show's editor that holds the team editor loads the account's people; it is
+                // not in this version, so the scene loads them.
+                Action<string> loaded = null;
+                loaded = reply => { cloud.OnSuccess -= loaded; cloud.parseusers(reply); };
+                cloud.OnSuccess += loaded;
+                cloud.getusers(login.loginowner);
                 break;
             case 6:
                 status st = add<status>("status");

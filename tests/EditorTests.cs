@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -6,7 +5,7 @@ using Xunit;
 public class EditorTests
 {
     /// <summary>
-    /// The people of a new owner, loaded into the cloud as an earlier screen would: an actor, a
+    /// The people of a new owner, signed in, in the team editor that loads them: an actor, a
     /// technician, an author and director, and one with no role.
     /// </summary>
     static int[] people()
@@ -19,13 +18,9 @@ public class EditorTests
             Harness.Add(owner, "users", ("firstname", "Paul"), ("status", "AUTHOR;DIRECTOR")),
             Harness.Add(owner, "users", ("firstname", "Zoé"), ("status", "CASHIER")),
         };
+        Harness.SignIn(owner, "ALL");
         Harness.Run("open teamlist");
-        pcloud cloud = Scenes.cloud;
-        Action<string> loaded = cloud.parseusers;
-        cloud.OnSuccess += loaded;
-        cloud.getusers(owner);
-        Harness.Until(() => cloud.getuserposfromid(ids[0]) >= 0);
-        cloud.OnSuccess -= loaded;
+        Harness.Until(() => Harness.Get<teamlist>("team").cloud.getuserposfromid(ids[0]) >= 0);
         return ids;
     }
 

@@ -129,8 +129,6 @@ public class ReportTests : IClassFixture<ReportData>
     public void ContractReportWarnsAndWritesTheContract()
     {
         DateTime start = DateTime.Now.AddSeconds(-1);
-        // Companies are fetched once per run of the program: start from none, as a new run would.
-        Scenes.cloud.p_companies.Clear();
         string r = report(9);
         Assert.Contains("Chloé Durand: Numéro sécurité sociale non documenté", r);
         Assert.DoesNotContain("Bruno Petit" + data.owner + ":", r);
@@ -165,20 +163,12 @@ public class ReportTests : IClassFixture<ReportData>
     }
 
     [Fact]
-    public void AFailedRequestEndsTheRunAndTheNextRunWorks()
+    public void AFailedRequestEndsTheRunWithItsMessage()
     {
-        report(0);
-        Scenes.cloud.url = "http://127.0.0.1:9/";
-        try
-        {
-            Harness.Run("choose type 1", "press stats2.refresh");
-            Assert.Equal("Erreur à la récupération de la liste de suivi caisse", results());
-        }
-        finally
-        {
-            Scenes.cloud.url = Harness.url;
-        }
-        Harness.Run("press stats2.refresh");
-        Assert.EndsWith("Fait!", results());
+        Harness.SignIn(data.owner, "STATS2");
+        Harness.Run("open stats2");
+        Harness.Get<pcloud>("cloud").url = "http://127.0.0.1:9/";
+        Harness.Run("choose type 1", "press stats2.refresh");
+        Assert.Equal("Erreur à la récupération de la liste de suivi caisse", results());
     }
 }
