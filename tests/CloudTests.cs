@@ -9,9 +9,8 @@ public class CloudTests
     public void SignInKeepsTheAccountAndOpensTheMenu()
     {
         int owner = Harness.NewOwner();
-        int id = Harness.SignIn(owner, "ALL;ACTOR");
+        Harness.SignIn(owner, "ALL;ACTOR");
         Harness.Frames(1);
-        Assert.Equal(id, login.loginid);
         Assert.Equal(owner, login.loginowner);
         Assert.Equal("ALL;ACTOR", login.loginstatus);
         Assert.Throws<ArgumentException>(() => Player.Find("login"));

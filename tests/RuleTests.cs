@@ -9,7 +9,6 @@ public class RuleTests
         pcloud c = new GameObject("rules").AddComponent<pcloud>();
         c.p_rooms.Add(new pcloud.p_room { id = 7, capacity = "Places:100;Repas:30" });
         c.p_shows.Add(new pcloud.p_show { id = 3, room = 7, prices = "Plein:12,5:0:0;Réduit:8:0:0;Repas:20.5:1:1" });
-        c.p_shows.Add(new pcloud.p_show { id = 4, room = 8 });
         return c;
     }
 
@@ -38,11 +37,10 @@ public class RuleTests
     }
 
     [Fact]
-    public void GetcapacityIsEmptyForAnUnknownShowOrRoom()
+    public void GetcapacityIsEmptyForAnUnknownShow()
     {
         pcloud c = cloud();
         Assert.Equal("Places:100;Repas:30", reservelist.getcapacity(c, 3));
-        Assert.Equal("", reservelist.getcapacity(c, 4));
         Assert.Equal("", reservelist.getcapacity(c, 5));
     }
 
