@@ -1,6 +1,6 @@
 // Stand-in of the calendar widget that the agenda uses (Maything.UI.CalendarSchedulerUI), written
-// from its callers: it keeps the items added, the day, month, year, week number and week mode,
-// draws nothing, and lets the host select an item as a click would.
+// from its callers: it keeps the items added, the day, month, year and week number, draws
+// nothing, and lets the host select an item as a click would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,7 +52,6 @@ namespace Maything.UI.CalendarSchedulerUI
     {
         public int day, month, year;
         public int weeknum;
-        public bool weeksmode;
         public List<CalendarSchedulerData> items = new();
         public CalendarSchedulerDaysControl daysControl = new();
         /// <summary>What the scene wires to a click on an item.</summary>
@@ -64,7 +63,6 @@ namespace Maything.UI.CalendarSchedulerUI
 
         public void setweeksmode()
         {
-            weeksmode = true;
             weeknum = ISOWeek.GetWeekOfYear(new DateTime(year, month, day));
         }
 

@@ -18,28 +18,20 @@ namespace UnityEngine
         /// Clones the whole hierarchy of original under parent: references that point inside the
         /// hierarchy point at the clones, lists and serializable classes are copied.
         /// </summary>
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        public static GameObject Instantiate(GameObject original, Transform parent)
         {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
             Dictionary<object, object> map = new();
-            GameObject copy = Engine.Clone(source, map);
-            copy.name = source.name + "(Clone)";
+            GameObject copy = Engine.Clone(original, map);
+            copy.name = original.name + "(Clone)";
             Engine.Fill(map);
             copy.transform.SetParent(parent);
-            return (T)map[original];
+            return copy;
         }
 
         /// <summary>Takes effect at the end of the frame.</summary>
-        public static void Destroy(Object obj)
+        public static void Destroy(GameObject obj)
         {
             Engine.destroyqueue.Add(obj);
-        }
-
-        public static void DontDestroyOnLoad(Object obj)
-        {
-            GameObject go = obj as GameObject ?? (obj as Component).gameObject;
-            Engine.roots.Remove(go);
-            Engine.persistent.Add(go);
         }
     }
 
@@ -77,8 +69,6 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         /// <summary>Components of this object and its descendants, in hierarchy order.</summary>
@@ -103,8 +93,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
@@ -161,11 +149,6 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute
-    {
-    }
-
     public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
@@ -187,16 +170,15 @@ namespace UnityEngine
     public static class Engine
     {
         internal static List<GameObject> roots = new();
-        internal static List<GameObject> persistent = new();
-        internal static List<Object> destroyqueue = new();
+        internal static List<GameObject> destroyqueue = new();
         internal static List<Coroutine> coroutines = new();
         internal static int pendingscene = -1;
 
         /// <summary>Builds scene n; set by the host, called at the end of the frame that asked for it.</summary>
         public static Action<int> sceneloader;
 
-        /// <summary>The persistent objects, then the scene's root objects.</summary>
-        public static List<GameObject> Roots => persistent.Concat(roots).ToList();
+        /// <summary>The scene's root objects.</summary>
+        public static List<GameObject> Roots => roots.ToList();
 
         /// <summary>
         /// One frame: Start for the newly active behaviours, Update for all active ones, then the
@@ -220,8 +202,8 @@ namespace UnityEngine
                 if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy || (ready(c) && !resume(c)))
                     coroutines.Remove(c);
             }
-            foreach (Object o in destroyqueue.ToList())
-                destroy(o);
+            foreach (GameObject g in destroyqueue.ToList())
+                destroy(g);
             destroyqueue.Clear();
             if (pendingscene >= 0)
             {
@@ -295,21 +277,13 @@ namespace UnityEngine
             return false;
         }
 
-        static void destroy(Object o)
+        static void destroy(GameObject g)
         {
-            if (o is Component c)
-            {
-                c.gameObject.components.Remove(c);
-                c.destroyed = true;
-                return;
-            }
-            GameObject g = (GameObject)o;
             if (g.destroyed)
                 return;
             if (g.transform.parent != null)
                 g.transform.parent.children.Remove(g.transform);
             roots.Remove(g);
-            persistent.Remove(g);
             markdestroyed(g);
         }
 
@@ -355,7 +329,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly)
+                    if (f.IsPublic && !f.IsInitOnly)
                         yield return f;
                 }
             }

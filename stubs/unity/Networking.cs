@@ -20,14 +20,13 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient client = new HttpClient();
         HttpRequestMessage request;
 
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
@@ -45,11 +44,10 @@ namespace UnityEngine.Networking
             try
             {
                 HttpResponseMessage response = await client.SendAsync(request);
-                responseCode = (long)response.StatusCode;
                 downloadHandler.text = await response.Content.ReadAsStringAsync();
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                 if (result != Result.Success)
-                    error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                    error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
             {

@@ -15,11 +15,6 @@ namespace UnityEngine.UI
         public string text = "";
     }
 
-    public class Image : MonoBehaviour
-    {
-        public Sprite sprite;
-    }
-
     public class Toggle : Selectable
     {
         public bool isOn;
@@ -40,7 +35,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
