@@ -187,19 +187,53 @@ public class pcloud : MonoBehaviour
         return send("list", new Dictionary<string, string> { { "table", table }, { "owner", owner.ToString() }, { "where", where } });
     }
 
-    public int getsc(int owner) { return list("sc", owner); }
-    public int getrooms(int owner, bool b) { return list("rooms", owner); }
-    public int getusers(int owner) { return list("users", owner); }
-    public int getshows(int owner, bool b) { return list("shows", owner); }
-    public int getcompanies(int owner) { return list("companies", owner); }
-    public int gettransactions(int owner, bool b) { return list("journaux", owner); }
-    public int getpms(int owner) { return list("pms", owner); }
-    public int getagenda(int owner, bool b) { return list("agendas", owner); }
+    public int getsc(int owner)
+    {
+        return list("sc", owner);
+    }
+
+    public int getrooms(int owner, bool b)
+    {
+        return list("rooms", owner);
+    }
+
+    public int getusers(int owner)
+    {
+        return list("users", owner);
+    }
+
+    public int getshows(int owner, bool b)
+    {
+        return list("shows", owner);
+    }
+
+    public int getcompanies(int owner)
+    {
+        return list("companies", owner);
+    }
+
+    public int gettransactions(int owner, bool b)
+    {
+        return list("journaux", owner);
+    }
+
+    public int getpms(int owner)
+    {
+        return list("pms", owner);
+    }
+
+    public int getagenda(int owner, bool b)
+    {
+        return list("agendas", owner);
+    }
 
     /// <summary>
     /// The reservations that the SQL filter where selects, e.g. "showid IN (3,4)".
     /// </summary>
-    public int getreserves2(string where, int owner, bool b) { return list("reserves", owner, where); }
+    public int getreserves2(string where, int owner, bool b)
+    {
+        return list("reserves", owner, where);
+    }
 
     public int addagenda(p_agenda ag, int owner)
     {
@@ -279,14 +313,45 @@ public class pcloud : MonoBehaviour
         return res;
     }
 
-    public void parsesc(string s) { p_scs = parse<p_sc>(s); }
-    public void parserooms(string s) { p_rooms = parse<p_room>(s); }
-    public void parseusers(string s) { p_users = parse<p_user>(s); }
-    public void parseshows(string s) { p_shows = parse<p_show>(s); }
-    public void parsecompanies(string s) { p_companies = parse<p_company>(s); }
-    public void parsejournaux(string s) { p_journaux = parse<p_journal>(s); }
-    public void parsepms(string s) { p_pms = parse<p_pm>(s); }
-    public void parseagendas(string s) { p_agendas = parse<p_agenda>(s); }
+    public void parsesc(string s)
+    {
+        p_scs = parse<p_sc>(s);
+    }
+
+    public void parserooms(string s)
+    {
+        p_rooms = parse<p_room>(s);
+    }
+
+    public void parseusers(string s)
+    {
+        p_users = parse<p_user>(s);
+    }
+
+    public void parseshows(string s)
+    {
+        p_shows = parse<p_show>(s);
+    }
+
+    public void parsecompanies(string s)
+    {
+        p_companies = parse<p_company>(s);
+    }
+
+    public void parsejournaux(string s)
+    {
+        p_journaux = parse<p_journal>(s);
+    }
+
+    public void parsepms(string s)
+    {
+        p_pms = parse<p_pm>(s);
+    }
+
+    public void parseagendas(string s)
+    {
+        p_agendas = parse<p_agenda>(s);
+    }
 
     public void parsereserves(string s, bool append)
     {
@@ -301,9 +366,28 @@ public class pcloud : MonoBehaviour
         p_shows = p_shows.OrderBy(x => x.dt).ToList();
     }
 
-    public int getshowposfromid(int id) { return p_shows.FindIndex(x => x.id == id); }
-    public int getroomposfromid(int id) { return p_rooms.FindIndex(x => x.id == id); }
-    public int getuserposfromid(int id) { return p_users.FindIndex(x => x.id == id); }
-    public int getreserveposfromid(int id) { return p_reserves.FindIndex(x => x.id == id); }
-    public int getagendaposfromid(int id) { return p_agendas.FindIndex(x => x.id == id); }
+    public int getshowposfromid(int id)
+    {
+        return p_shows.FindIndex(x => x.id == id);
+    }
+
+    public int getroomposfromid(int id)
+    {
+        return p_rooms.FindIndex(x => x.id == id);
+    }
+
+    public int getuserposfromid(int id)
+    {
+        return p_users.FindIndex(x => x.id == id);
+    }
+
+    public int getreserveposfromid(int id)
+    {
+        return p_reserves.FindIndex(x => x.id == id);
+    }
+
+    public int getagendaposfromid(int id)
+    {
+        return p_agendas.FindIndex(x => x.id == id);
+    }
 }
