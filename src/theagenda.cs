@@ -89,9 +89,7 @@ public class theagenda : MonoBehaviour
         hour.text = cloud.p_agendas[pos].dtfirststart.Hour.ToString();
         minute.text = cloud.p_agendas[pos].dtfirststart.Minute.ToString("00");
         TimeSpan duree = cloud.p_agendas[pos].dtfirstend - cloud.p_agendas[pos].dtfirststart;
-        // Only Hours and Minutes count, so durations of a day or more lose whole days; e.g. 25h
-        // shows as 60.
-        duration.text = (duree.Hours * 60 + duree.Minutes).ToString();
+        duration.text = ((int)duree.TotalMinutes).ToString();
         title.text = cloud.p_agendas[pos].title;
         content.text = cloud.p_agendas[pos].content;
         // A booking repeats weekly when dtend is after dtstart.
@@ -270,9 +268,9 @@ public class theagenda : MonoBehaviour
         for (i = 0; i < cloud.p_agendas.Count; i++)
         {
             TimeSpan duree = cloud.p_agendas[i].dtfirstend - cloud.p_agendas[i].dtfirststart;
-            if (cloud.p_agendas[i].roomid != -1 && ((1 << (cloud.p_agendas[i].roomid - 1)) & n) == 0)
+            if (cloud.p_agendas[i].roomid != 0 && ((1 << (cloud.p_agendas[i].roomid - 1)) & n) == 0)
                 continue;
-            Color col = cloud.p_agendas[i].roomid == -1 ? Color.black : cols[(cloud.p_agendas[i].roomid - 1) % cols.Count];
+            Color col = cloud.p_agendas[i].roomid == 0 ? Color.black : cols[(cloud.p_agendas[i].roomid - 1) % cols.Count];
 
             if (cloud.p_agendas[i].dtend > cloud.p_agendas[i].dtstart)
             {
@@ -280,12 +278,12 @@ public class theagenda : MonoBehaviour
                 // with dtend the 20th gives the 1st, 8th and 15th.
                 for (DateTime thisdate = cloud.p_agendas[i].dtfirststart; thisdate < cloud.p_agendas[i].dtend; thisdate += new TimeSpan(7, 0, 0, 0))
                 {
-                    calendar.AddItem(new CalendarSchedulerData((duree.Hours * 60 + duree.Minutes).ToString() + "m " + cloud.p_agendas[i].title, col, thisdate.Year, thisdate.Month, thisdate.Day, false, cloud.p_agendas[i].dtfirststart.Hour, cloud.p_agendas[i].dtfirststart.Minute, cloud.p_agendas[i].content, cloud.p_agendas[i].id));
+                    calendar.AddItem(new CalendarSchedulerData(((int)duree.TotalMinutes).ToString() + "m " + cloud.p_agendas[i].title, col, thisdate.Year, thisdate.Month, thisdate.Day, false, cloud.p_agendas[i].dtfirststart.Hour, cloud.p_agendas[i].dtfirststart.Minute, cloud.p_agendas[i].content, cloud.p_agendas[i].id));
                 }
             }
             else
             {
-                calendar.AddItem(new CalendarSchedulerData((duree.Hours * 60 + duree.Minutes).ToString() + "m " + cloud.p_agendas[i].title, col, cloud.p_agendas[i].dtfirststart.Year, cloud.p_agendas[i].dtfirststart.Month, cloud.p_agendas[i].dtfirststart.Day, false, cloud.p_agendas[i].dtfirststart.Hour, cloud.p_agendas[i].dtfirststart.Minute, cloud.p_agendas[i].content, cloud.p_agendas[i].id));
+                calendar.AddItem(new CalendarSchedulerData(((int)duree.TotalMinutes).ToString() + "m " + cloud.p_agendas[i].title, col, cloud.p_agendas[i].dtfirststart.Year, cloud.p_agendas[i].dtfirststart.Month, cloud.p_agendas[i].dtfirststart.Day, false, cloud.p_agendas[i].dtfirststart.Hour, cloud.p_agendas[i].dtfirststart.Minute, cloud.p_agendas[i].content, cloud.p_agendas[i].id));
             }
         }
     }

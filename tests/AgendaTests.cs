@@ -51,6 +51,14 @@ public class AgendaTests
         Harness.Run("press agenda.ondelete");
         Harness.Until(() => items("Répétition générale").Length == 0);
         Assert.Equal(3, items("Cours").Length);
+
+        Harness.Run("press agenda.addevent", "set title Résidence", "set duration 1500", "choose setroomdd 0", "press agenda.onok");
+        Harness.Until(() => items("Résidence").Length == 1);
+        select("Résidence");
+        Assert.Equal("1500", Harness.Get<TMP_InputField>("duration").text);
+        Harness.Run("set title Longue Résidence", "press agenda.onok");
+        Harness.Until(() => items("Longue Résidence").Length == 1);
+        Assert.Contains("1500m Longue Résidence", calendar.items.Select(i => i.title));
     }
 
     [Fact]
@@ -66,10 +74,13 @@ public class AgendaTests
         Harness.SignIn(owner, "ARESA");
         open();
         Assert.Equal(new[] { "60m Dans A" }, calendar.items.Select(i => i.title));
+        Harness.Run("press agenda.addevent", "set title Sans salle", "press agenda.onok");
+        Harness.Until(() => calendar.items.Count == 2);
+        Assert.Equal(Color.black, calendar.items[1].color);
         Harness.Run("choose filterdd 2", "press agenda.onvaluechanged");
-        Assert.Equal(new[] { "60m Dans B", "60m Réunion" }, calendar.items.Select(i => i.title));
+        Assert.Equal(new[] { "60m Dans B", "60m Réunion", "60m Sans salle" }, calendar.items.Select(i => i.title));
         Harness.Run("choose filterdd 3", "press agenda.onvaluechanged");
-        Assert.Equal(3, calendar.items.Count);
+        Assert.Equal(4, calendar.items.Count);
 
         select("Réunion");
         Assert.False(Player.Find("deletebutton").activeSelf);
