@@ -64,7 +64,7 @@ public class status : MonoBehaviour
         }
         else
         {
-            // Checked from highest to lowest (4, 2, 3, 1) so only one reservation right is
+            // Checked from highest to lowest (4, 2, 1, 3) so only one reservation right is
             // written.
             if (tgs[4].isOn)
             {
@@ -76,15 +76,15 @@ public class status : MonoBehaviour
                 if (res != "") res += ";";
                 res += "SRESA";
             }
-            else if (tgs[3].isOn)
-            {
-                if (res != "") res += ";";
-                res += "ARESA";
-            }
             else if (tgs[1].isOn)
             {
                 if (res != "") res += ";";
                 res += "RRESA";
+            }
+            else if (tgs[3].isOn)
+            {
+                if (res != "") res += ";";
+                res += "ARESA";
             }
 
             if (tgs[6].isOn)

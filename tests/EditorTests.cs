@@ -52,6 +52,8 @@ public class EditorTests
         Assert.True(Harness.Get<Toggle>("ARESA").isOn);
         Harness.Run("tick XSHOW on", "tick STATS on");
         Assert.Equal("SRESA;XSHOW;STATS", Harness.Get<status>("status").getui());
+        Harness.Run("press status.refresh RRESA;XSHOW");
+        Assert.Equal("RRESA;XSHOW", Harness.Get<status>("status").getui());
     }
 
     [Fact]
