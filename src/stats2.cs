@@ -558,12 +558,12 @@ public class stats2 : MonoBehaviour
                         showids += ",";
                     }
                     showids += cloud.p_shows[i].id;
-                    if (showidss.Count == 0)
-                    {
-                        results.text += "\nAucun résultat!";
-                        inrefresh = false;
-                        yield break;
-                    }
+                }
+                if (showidss.Count == 0)
+                {
+                    results.text += "\nAucun résultat!";
+                    inrefresh = false;
+                    yield break;
                 }
                 showids += ")";
             }
@@ -621,7 +621,7 @@ public class stats2 : MonoBehaviour
                         {
                             continue;
                         }
-                        if (cloud.p_reserves[n].date > enddate2)
+                        if (cloud.p_reserves[n].date >= enddate2)
                         {
                             continue;
                         }
@@ -1625,7 +1625,6 @@ public class stats2 : MonoBehaviour
                 {
                     pdf.LISTELIEUXREPRESENTATION += cloud.p_rooms[roompos].name + " " + cloud.p_rooms[roompos].postaladdress;
                 }
-                pdf.LISTELIEUXREPRESENTATION = "";
 
                 // The selected company caption is split back into the seven fields it was built
                 // from in ongcok. With fewer than seven parts, the INFOCONTRAT fields stay null.
@@ -1641,7 +1640,7 @@ public class stats2 : MonoBehaviour
                     pdf.INFOCONTRAT7 = ss[6];
                 }
 
-                List<string> lieux = new List<string>();
+                List<string> lieux = new List<string> { pdf.LISTELIEUXREPRESENTATION };
                 for (int j = 0; j < contrats[i].showids.Count - 1; j++)
                 {
                     int showidpos1 = cloud.getshowposfromid(contrats[i].showids[j]);
@@ -1657,7 +1656,7 @@ public class stats2 : MonoBehaviour
                     }
                 }
                 pdf.LISTESEMAINESAVECHEURES = "";
-                DateTime startdt = cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[0])].dt;
+                DateTime startdt = cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[0])].dt.Date;
                 // Walks back to the Monday on or before the first show, so the week lines start on
                 // Mondays.
                 for (; startdt.DayOfWeek != DayOfWeek.Monday; startdt -= new TimeSpan(1, 0, 0, 0))
@@ -1669,9 +1668,9 @@ public class stats2 : MonoBehaviour
                     double hoursweek = 0;
                     for (int j = 0; j < contrats[i].showids.Count; j++)
                     {
-                        // A show counts for a week when it falls from startdt up to six days after
-                        // it. Weeks with no hours are left out of the text.
-                        if ((cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].dt >= startdt) && (cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].dt < startdt + new TimeSpan(6, 0, 0, 0)))
+                        // A show counts for a week when it falls in the seven days from startdt,
+                        // Monday 00:00. Weeks with no hours are left out of the text.
+                        if ((cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].dt >= startdt) && (cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].dt < startdt + new TimeSpan(7, 0, 0, 0)))
                         {
                             hoursweek += contrats[i].heurespershows[j];
                         }
@@ -1693,6 +1692,7 @@ public class stats2 : MonoBehaviour
 
                 for (int j = 1; j < contrats[i].showids.Count; j++)
                 {
+                    showpos = cloud.getshowposfromid(contrats[i].showids[j]);
                     roompos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                     if (roompos >= 0)
                     {
@@ -1704,7 +1704,6 @@ public class stats2 : MonoBehaviour
                         }
                     }
 
-                    showpos = cloud.getshowposfromid(contrats[i].showids[j]);
                     string n = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
                     if (!lst.Contains(n))
                     {
@@ -2000,9 +1999,8 @@ public class stats2 : MonoBehaviour
         double totalht2=0;
         for (int i = 0; i < _tvags.Count; i++)
         {
-            // Only rates whose computed VAT is positive feed the totals. Tickets at a 0% rate
-            // therefore add nothing to totalttc or totalht.
-            if (_tvaa[i] > 0)
+            // Every rate with takings feeds the totals, 0% rates included.
+            if (_tvat[i] > 0)
             {
                 totaltva += _tvaa[i];
                 totalttc += _tvat[i];
