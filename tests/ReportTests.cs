@@ -37,19 +37,50 @@ public class ReportData
     }
 }
 
-public class ReportTests : IClassFixture<ReportData>
+/// <summary>
+/// Another owner's data: four shows of one play in November 2026 in three rooms, priced at 5.5 %
+/// and 0 %, two people in the teams and three reservations, one of them at midnight.
+/// </summary>
+public class TourData
+{
+    public int owner = Harness.NewOwner();
+
+    public TourData()
+    {
+        foreach ((string name, string address) in new[] { ("Théâtre du Port", "4 quai Ouest, 29200 Brest"), ("Salle des Fêtes", "12 rue Haute, 29000 Quimper"), ("Halle aux Grains", "2 place du Marché, 29600 Morlaix") })
+            Harness.Add(owner, "rooms", ("name", name), ("shortname", name.Substring(0, 3)), ("capacity", "Places:100;Repas:20;Boissons:40"), ("postaladdress", address));
+        Func<string, string, int> user = (firstname, lastname) => Harness.Add(owner, "users", ("firstname", firstname), ("lastname", lastname + owner), ("titre", "x"), ("nationalite", "x"), ("numss", "x"), ("numcongesspectacle", "x"), ("datenaissance", "x"), ("lieunaissance", "x"), ("postaladd", "x"));
+        int u1 = user("Lucie", "Garnier");
+        int u2 = user("Hugo", "Lemaire");
+        Func<string, int, string, int> show = (dt, room, peoples) => Harness.Add(owner, "shows", ("showname", "La Mouette"), ("dt", dt), ("room", room), ("status", "cachet"), ("prices", "Plein:20:0:0;Réduit:14:0:1"), ("tva", "5.5;0"), ("peoples", peoples));
+        int s1 = show("2026-11-18 20:00:00", 1, u1 + ":10:0:Comédien:1;" + u2 + ":2:0:Régisseur:1");
+        show("2026-11-22 20:30:00", 1, u1 + ":10:0:Comédien:1");
+        int s3 = show("2026-11-23 15:00:00", 2, u1 + ":10:0:Comédien:1");
+        show("2026-11-27 20:00:00", 3, u1 + ":10:0:Comédien:1");
+        Harness.Add(owner, "reserves", ("showid", s1), ("date", "2026-11-10 00:00:00"), ("types", "0;0"));
+        Harness.Add(owner, "reserves", ("showid", s1), ("date", "2026-11-10 14:00:00"), ("types", "0"));
+        Harness.Add(owner, "reserves", ("showid", s3), ("date", "2026-11-11 09:00:00"), ("types", "0;1"));
+    }
+}
+
+public class ReportTests : IClassFixture<ReportData>, IClassFixture<TourData>
 {
     readonly ReportData data;
+    readonly TourData tour;
 
-    public ReportTests(ReportData data)
+    public ReportTests(ReportData data, TourData tour)
     {
         this.data = data;
+        this.tour = tour;
     }
 
-    /// <summary>Runs report type as a person would, signed in with status, and returns its text.</summary>
-    string report(int type, string status = "STATS2", string start = "01/03/2025 00:00:00", string end = "31/03/2025 23:59:59")
+    /// <summary>
+    /// Runs report type as a person would, signed in with status to owner (data's by default), and
+    /// returns its text.
+    /// </summary>
+    string report(int type, string status = "STATS2", string start = "01/03/2025 00:00:00", string end = "31/03/2025 23:59:59", int? owner = null)
     {
-        Harness.SignIn(data.owner, status);
+        Harness.SignIn(owner ?? data.owner, status);
         Harness.Run("open stats2");
         Harness.Run("set startdatefilter " + start, "set enddatefilter " + end, "choose type " + type, "press stats2.refresh");
         return results();
@@ -62,6 +93,15 @@ public class ReportTests : IClassFixture<ReportData>
         Func<string, bool> flag = name => (bool)typeof(stats2).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
         Harness.Until(() => !flag("pleaserefresh") && !flag("inrefresh"));
         return Harness.Get<TMP_InputField>("results").text;
+    }
+
+    /// <summary>The contract written since start for the person of that last name.</summary>
+    static string contract(DateTime start, string lastname)
+    {
+        string text = null;
+        Harness.Until(() => (text = new DirectoryInfo(Path.GetTempPath()).GetFiles("*.txt").Where(f => f.LastWriteTime >= start)
+            .Select(f => File.ReadAllText(f.FullName)).FirstOrDefault(t => t.Contains("Nom : " + lastname))) != null);
+        return text;
     }
 
     [Fact]
@@ -80,6 +120,12 @@ public class ReportTests : IClassFixture<ReportData>
         Assert.StartsWith("1 spectacle(s)", r);
         Assert.Contains("Total global TTC: 38,50€", r);
         Assert.Contains("Total global droits d'auteur : 3,85€", r);
+
+        // Tickets at a 0 % rate count in the totals.
+        r = report(1, start: "01/11/2026 00:00:00", end: "30/11/2026 23:59:59", owner: tour.owner);
+        Assert.Contains("Totaux HT:32,96€ TTC:34,00€", r);
+        Assert.Contains("Total global TTC: 94,00€", r);
+        Assert.Contains("Total global HT: 89,83€", r);
     }
 
     [Fact]
@@ -115,6 +161,15 @@ public class ReportTests : IClassFixture<ReportData>
         Assert.Contains("1 mars 2025 Montant TTC=52,8, Nb places=3", r);
         Assert.Contains("2 mars 2025 Montant TTC=95,4, Nb places=5", r);
         Assert.Contains("Total:  Montant TTC=148,2, Nb places=8", r);
+
+        // A reservation at midnight counts on its own day only.
+        r = report(7, start: "09/11/2026 00:00:00", end: "11/11/2026 23:59:59", owner: tour.owner);
+        Assert.Contains("lundi 9 novembre 2026 Montant TTC=0, Nb places=0", r);
+        Assert.Contains("mardi 10 novembre 2026 Montant TTC=60, Nb places=3", r);
+        Assert.Contains("Total:  Montant TTC=94, Nb places=5", r);
+
+        Harness.Run("set showfilter zzz", "press stats2.refresh");
+        Assert.EndsWith("\nAucun résultat!", results());
     }
 
     [Fact]
@@ -132,12 +187,17 @@ public class ReportTests : IClassFixture<ReportData>
         string r = report(9);
         Assert.Contains("Chloé Durand: Numéro sécurité sociale non documenté", r);
         Assert.DoesNotContain("Bruno Petit" + data.owner + ":", r);
-        string contract = null;
-        Harness.Until(() => (contract = new DirectoryInfo(Path.GetTempPath()).GetFiles("*.txt").Where(f => f.LastWriteTime >= start)
-            .Select(f => File.ReadAllText(f.FullName)).FirstOrDefault(t => t.Contains("Nom : Petit" + data.owner))) != null);
-        Assert.StartsWith("Contrat d'engagement - artiste dramatique", contract);
-        Assert.Contains("Information 1 : Compagnie " + data.owner, contract);
-        Assert.Contains("Cachets : - 1,5 cachets de 118 euros bruts,", contract);
+        string c = contract(start, "Petit" + data.owner);
+        Assert.StartsWith("Contrat d'engagement - artiste dramatique", c);
+        Assert.Contains("Information 1 : Compagnie " + data.owner, c);
+        Assert.Contains("Cachets : - 1,5 cachets de 118 euros bruts,", c);
+
+        // Every venue once, and each Monday-to-Sunday week's hours.
+        report(9, start: "01/11/2026 00:00:00", end: "30/11/2026 23:59:59", owner: tour.owner);
+        c = contract(start, "Garnier" + tour.owner);
+        Assert.Contains("Lieux de représentation : Théâtre du Port 4 quai Ouest, 29200 Brest\r\nSalle des Fêtes 12 rue Haute, 29000 Quimper\r\nHalle aux Grains 2 place du Marché, 29600 Morlaix", c);
+        Assert.Contains("Semaine du lundi 16 novembre 2026 au dimanche 22 novembre 2026 : 24 heures\r\nSemaine du lundi 23 novembre 2026 au dimanche 29 novembre 2026 : 24 heures", c);
+        Assert.Contains("Lieux de représentation : Théâtre du Port 4 quai Ouest, 29200 Brest", contract(start, "Lemaire" + tour.owner));
     }
 
     [Fact]
