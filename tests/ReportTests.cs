@@ -60,6 +60,7 @@ public class TourData
         Harness.Add(owner, "reserves", ("showid", s1), ("date", "2026-11-10 00:00:00"), ("types", "0;0"));
         Harness.Add(owner, "reserves", ("showid", s1), ("date", "2026-11-10 14:00:00"), ("types", "0"));
         Harness.Add(owner, "reserves", ("showid", s3), ("date", "2026-11-11 09:00:00"), ("types", "0;1"));
+        Harness.Add(owner, "companies", ("infocontrat1", "Tournée " + owner));
     }
 }
 
@@ -192,9 +193,11 @@ public class ReportTests : IClassFixture<ReportData>, IClassFixture<TourData>
         Assert.Contains("Information 1 : Compagnie " + data.owner, c);
         Assert.Contains("Cachets : - 1,5 cachets de 118 euros bruts,", c);
 
-        // Every venue once, and each Monday-to-Sunday week's hours.
+        // A new stats2 screen loads its own owner's company; every venue once, and each
+        // Monday-to-Sunday week's hours.
         report(9, start: "01/11/2026 00:00:00", end: "30/11/2026 23:59:59", owner: tour.owner);
         c = contract(start, "Garnier" + tour.owner);
+        Assert.Contains("Information 1 : Tournée " + tour.owner, c);
         Assert.Contains("Lieux de représentation : Théâtre du Port 4 quai Ouest, 29200 Brest\r\nSalle des Fêtes 12 rue Haute, 29000 Quimper\r\nHalle aux Grains 2 place du Marché, 29600 Morlaix", c);
         Assert.Contains("Semaine du lundi 16 novembre 2026 au dimanche 22 novembre 2026 : 24 heures\r\nSemaine du lundi 23 novembre 2026 au dimanche 29 novembre 2026 : 24 heures", c);
         Assert.Contains("Lieux de représentation : Théâtre du Port 4 quai Ouest, 29200 Brest", contract(start, "Lemaire" + tour.owner));
