@@ -16,7 +16,7 @@ using Xunit;
 /// </summary>
 public static class Harness
 {
-    public static readonly string url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("THEATRE_PORT") ?? "8765") + "/";
+    static readonly string url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("THEATRE_PORT") ?? "8765") + "/";
     static readonly HttpClient http = new HttpClient();
 
     /// <summary>What Debug.Log wrote, kept from the start of the run.</summary>
