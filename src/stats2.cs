@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.SceneManagement;
 using System.Threading;
 using System.Globalization;
@@ -597,7 +598,16 @@ public class stats2 : MonoBehaviour
             else
             {
                 // Type 7 walks one 24-hour window at a time from the start day's midnight,
-                // printing a line per day and a grand total.
+                // printing a line per day and a grand total. A cleared date walks from the first
+                // or up to the last reservation loaded.
+                if (enddate == DateTime.MaxValue)
+                {
+                    enddate = cloud.p_reserves.Count > 0 ? cloud.p_reserves.Max(r => r.date) : startcountdate;
+                }
+                if (startdate == DateTime.MinValue)
+                {
+                    startcountdate = cloud.p_reserves.Count > 0 ? cloud.p_reserves.Min(r => r.date).Date : enddate;
+                }
                 enddate2 = startcountdate + new TimeSpan(24, 0, 0);
                 while (startcountdate < enddate)
                 {
@@ -614,7 +624,8 @@ public class stats2 : MonoBehaviour
                     {
                         totalnbs.Add(0);
                     }
-                    string[] catandcaps_2 = reservelist.getcapacity(cloud, cloud.p_shows[0].id).Split(';');
+                    // The day's category layout is the longest of its reservations' rooms.
+                    string[] catandcaps_2 = new string[0];
                     for (int n = 0; n < cloud.p_reserves.Count; n++)
                     {
                         if (cloud.p_reserves[n].date < startcountdate)
@@ -627,6 +638,11 @@ public class stats2 : MonoBehaviour
                         }
 
                         reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[n].id));
+                        string[] catandcaps_n = reservelist.getcapacity(cloud, cloud.p_reserves[n].showid).Split(';');
+                        if (catandcaps_n.Length > catandcaps_2.Length)
+                        {
+                            catandcaps_2 = catandcaps_n;
+                        }
                     }
                     double totaltva = 0;
                     double totalttc = 0;
@@ -777,8 +793,9 @@ public class stats2 : MonoBehaviour
             yield break;
         }
         // Sends the final partial batch, closing the IN list opened by the loop. When the last
-        // batch was exactly 20, showids is empty here and no extra request is made.
-        if (showids.Length > 0)
+        // batch was exactly 20, showids is empty here and no extra request is made; when a full
+        // batch failed, count is still 20 and nothing more is sent.
+        if (showids.Length > 0 && count < maxshowperrequest)
         {
             showids += ")";
             cloud.OnSuccess += ongrok;

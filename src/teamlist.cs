@@ -264,7 +264,8 @@ public class teamlist : MonoBehaviour
             res += ":";
             res += pirs.ddmode.value.ToString();
             res += ":";
-            res += pirs.ifvalue.text;
+            // The value keeps no ':' or ';', which would shift the entry's fields.
+            res += pirs.ifvalue.text.Replace(":", "").Replace(";", "");
             res += ":";
             res += (pirs.ddfunction.value == -1 ? "" : pirs.ddfunction.options[pirs.ddfunction.value].text);
             res += ":";

@@ -8,8 +8,9 @@ using Xunit;
 
 /// <summary>
 /// One owner's data for the reports: two shows in March 2025 in two rooms, one of them paid by
-/// cachet, four reservations (one ticket refunded, two duplicates), two payment methods, two
-/// journal entries, two people in the teams and a company.
+/// cachet, a first show in February in a room of seats only, four reservations (one ticket
+/// refunded, two duplicates), two payment methods, two journal entries, two people in the teams
+/// and a company.
 /// </summary>
 public class ReportData
 {
@@ -19,6 +20,8 @@ public class ReportData
     {
         int r1 = Harness.Add(owner, "rooms", ("name", "Grande salle"), ("shortname", "GS"), ("capacity", "Places:100;Repas:30;Boissons:50"));
         int r2 = Harness.Add(owner, "rooms", ("name", "Petite salle"), ("shortname", "PS"), ("capacity", "Places:40"));
+        int r3 = Harness.Add(owner, "rooms", ("name", "Studio"), ("shortname", "ST"), ("capacity", "Places:20"));
+        Harness.Add(owner, "shows", ("showname", "Gamma"), ("dt", "2025-02-01 20:00:00"), ("room", r3), ("prices", "Plein:8:0:0"), ("tva", "5.5"));
         int u1 = Harness.Add(owner, "users", ("firstname", "Bruno"), ("lastname", "Petit" + owner), ("status", "ACTOR"), ("titre", "M."), ("nationalite", "Française"), ("numss", "1"), ("numcongesspectacle", "2"), ("datenaissance", "01/01/1990"), ("lieunaissance", "Lyon"), ("postaladd", "Lyon"));
         int u2 = Harness.Add(owner, "users", ("firstname", "Chloé"), ("lastname", "Durand"), ("status", "REGIS"));
         int s1 = Harness.Add(owner, "shows", ("showname", "Alpha"), ("dt", "2025-03-03 20:00:00"), ("room", r1), ("status", "cachet"), ("internalid", "A1"),
@@ -162,6 +165,10 @@ public class ReportTests : IClassFixture<ReportData>, IClassFixture<TourData>
         Assert.Contains("1 mars 2025 Montant TTC=52,8, Nb places=3", r);
         Assert.Contains("2 mars 2025 Montant TTC=95,4, Nb places=5", r);
         Assert.Contains("Total:  Montant TTC=148,2, Nb places=8", r);
+
+        // A cleared end date walks up to the last reservation's day.
+        r = report(7, start: "02/03/2025 00:00:00", end: "");
+        Assert.EndsWith("2 mars 2025 Montant TTC=95,4, Nb places=5</color>\n<color=blue>Total:  Montant TTC=95,4, Nb places=5</color>", r);
 
         // A reservation at midnight counts on its own day only.
         r = report(7, start: "09/11/2026 00:00:00", end: "11/11/2026 23:59:59", owner: tour.owner);
