@@ -684,7 +684,7 @@ public class stats2 : MonoBehaviour
         }
 
         List<contrat> contrats = new List<contrat>();
-        List<int> SHOWIDSS = new List<int>();
+        List<int> seenshowids = new List<int>();
 
         cloud.p_reserves = new();
         int maxshowperrequest = 20;
@@ -729,12 +729,12 @@ public class stats2 : MonoBehaviour
                 }
             }
             // A show id is added only once, even if p_shows lists it more than once.
-            if (SHOWIDSS.Contains(cloud.p_shows[i].id))
+            if (seenshowids.Contains(cloud.p_shows[i].id))
             {
                 continue;
             }
 
-            SHOWIDSS.Add(cloud.p_shows[i].id);
+            seenshowids.Add(cloud.p_shows[i].id);
             showidss.Add(cloud.p_shows[i].id);
             showposs.Add(cloud.getshowposfromid(cloud.p_shows[i].id));
 
