@@ -496,7 +496,6 @@ public class stats2 : MonoBehaviour
             yield break;
         }
 
-        List<int> catandcaps = new List<int>();
         string showids = "";
         List<int> showposs = new List<int>();
         List<int> showidss = new List<int>();
@@ -1852,7 +1851,7 @@ public class stats2 : MonoBehaviour
                 if (showpos >= 0)
                 {
                     string[] sgprices = cloud.p_shows[showpos].prices.Split(';');
-                    string[] sgtva = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[reservepos].showid)].tva.Split(';');
+                    string[] sgtva = cloud.p_shows[showpos].tva.Split(';');
                     // toplacestr runs twice per reservation with different flag sets. The first
                     // fills the per-category counts and amounts used for the totals. The second
                     // only returns text; a non-empty result marks the report as having refunds.
@@ -1884,11 +1883,11 @@ public class stats2 : MonoBehaviour
                             // number is skipped.
                             string[] sgprice = sgprices[k].Split(':');
                             double price;
-                            if(int.TryParse(sgprices[k].Split(':')[3], out int tvapos))
+                            if(int.TryParse(sgprice[3], out int tvapos))
                             {
                                 if (tvapos >= 0 && tvapos < sgtva.Length)
                                 {
-                                    if (double.TryParse(sgprices[k].Split(':')[1].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out price))
+                                    if (double.TryParse(sgprice[1].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out price))
                                     {
                                         double dtva = 0;
                                         if (double.TryParse(sgtva[tvapos].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dtva))
@@ -2054,35 +2053,34 @@ public class stats2 : MonoBehaviour
             retstr += "</color>";
         }
 
-        var totalht2x = totalht2;
         afacturerpartage50 = 0;
         double droitsdauteur = 0;
         double montantprecompte = 0;
 
         if (type.value == 16)
         {
-            retstr += "\nRecette HT:\n" + totalht2x.ToString("0.00") + "€";
+            retstr += "\nRecette HT:\n" + totalht2.ToString("0.00") + "€";
             retstr += "\nNombre de payants:\n" + nofidelityp.ToString();
             retstr += "\nNombre de gratuits:\n" + fidelityp.ToString();
         }
         else
         {
-            retstr += "\nTotaux HT:" + totalht2x.ToString("0.00") + "€ TTC:" + totalttc.ToString("0.00") + "€ TVA:" + totaltva.ToString("0.00") + "€";
+            retstr += "\nTotaux HT:" + totalht2.ToString("0.00") + "€ TTC:" + totalttc.ToString("0.00") + "€ TVA:" + totaltva.ToString("0.00") + "€";
 
-            var afacturerpartage = totalht2x;
+            var afacturerpartage = totalht2;
             if (onlyplace)
             {
                 if (astpcnv > 0)
                 {
                     // ASTP/CNV is a percentage of the HT total. For example, 1000 HT at 3.5 gives
                     // 35€.
-                    montantprecompte = totalht2x * astpcnv / 100;
+                    montantprecompte = totalht2 * astpcnv / 100;
                     retstr += "\nAstp Cnv " + astpcnv + "% calculé sur total HT: " + montantprecompte.ToString("0.00") + "€";
                     if (droits == 0)
                     {
-                        retstr += "\nTotaux HT-astpcnv: " + (totalht2x - montantprecompte).ToString("0.00") + "€";
+                        retstr += "\nTotaux HT-astpcnv: " + (totalht2 - montantprecompte).ToString("0.00") + "€";
                     }
-                    afacturerpartage = totalht2x - montantprecompte;
+                    afacturerpartage = totalht2 - montantprecompte;
                 }
                 if (droits > 0)
                 {
@@ -2092,16 +2090,16 @@ public class stats2 : MonoBehaviour
                     retstr += "\nDroits d'auteur " + droits + "% calculé sur total TTC: " + droitsdauteur.ToString("0.00") + "€";
                     if (astpcnv == 0)
                     {
-                        retstr += "\nTotaux HT-droits d'auteurs: " + (totalht2x - droitsdauteur).ToString("0.00") + "€";
+                        retstr += "\nTotaux HT-droits d'auteurs: " + (totalht2 - droitsdauteur).ToString("0.00") + "€";
                     }
-                    afacturerpartage = totalht2x - droitsdauteur;
+                    afacturerpartage = totalht2 - droitsdauteur;
                 }
                 // When both deductions apply, this overrides the single-deduction result above, so
                 // both amounts come off HT together.
                 if (astpcnv > 0 && droits > 0)
                 {
-                    afacturerpartage = totalht2x - (droitsdauteur + montantprecompte);
-                    retstr += "\nTotaux HT-(droits d'auteurs+astpcnv): " + (totalht2x - droitsdauteur - montantprecompte).ToString("0.00") + "€";
+                    afacturerpartage = totalht2 - (droitsdauteur + montantprecompte);
+                    retstr += "\nTotaux HT-(droits d'auteurs+astpcnv): " + (totalht2 - droitsdauteur - montantprecompte).ToString("0.00") + "€";
                 }
                 // The remaining HT is split in two. Worked example: HT 1000, ASTP 35, rights 110
                 // gives (1000 − 145) / 2 = 427.50€. Frais, when positive, is added after the
