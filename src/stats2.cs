@@ -272,7 +272,7 @@ public class stats2 : MonoBehaviour
     /// </summary>
     string paded(string s, int length)
     {
-        while (s.Length > length)
+        if (s.Length > length)
         {
             return s.Substring(0, length);
         }
