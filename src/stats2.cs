@@ -904,14 +904,14 @@ public class stats2 : MonoBehaviour
                                 continue;
                             }
 
-                            if (int.TryParse(a2[0], out int ho))
+                            if (int.TryParse(a2[0], out int userid))
                             {
-                                if (ho == userids[i])
+                                if (userid == userids[i])
                                 {
                                     if (type.value == 4)
                                     {
                                         results.text += "\n<color=blue>" + cloud.p_shows[showpos].showname + " " + cloud.p_shows[showpos].dt.ToString(CultureInfo.CreateSpecificCulture("FR-fr")) + "</color>";
-                                        int posuser = cloud.getuserposfromid(ho);
+                                        int posuser = cloud.getuserposfromid(userid);
 
                                         if (posuser < 0 || posuser >= cloud.p_users.Count)
                                         {
@@ -967,15 +967,15 @@ public class stats2 : MonoBehaviour
                                         results.text += "\n" + paded(showname, 30);
                                         string showref = cloud.p_shows[showpos].internalid;
                                         results.text += " " + paded(showref, 20);
-                                        string shownamep = "";
+                                        string roomname = "";
                                         int roompos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                                         if (roompos >= 0)
                                         {
-                                            shownamep = cloud.p_rooms[roompos].name;
+                                            roomname = cloud.p_rooms[roompos].name;
                                         }
-                                        results.text += " " + paded(shownamep, 20);
+                                        results.text += " " + paded(roomname, 20);
                                         results.text += " " + paded(cloud.p_shows[showpos].dt.ToString(CultureInfo.CreateSpecificCulture("FR-fr")), 30);
-                                        int posuser = cloud.getuserposfromid(ho);
+                                        int posuser = cloud.getuserposfromid(userid);
                                         double tht2 = 0;
                                         double amount2 = 0;
                                         if (posuser >= 0 && posuser < cloud.p_users.Count)
