@@ -511,8 +511,8 @@ public class stats2 : MonoBehaviour
         List<double> _bigtotaltva = new List<double>();
         int bigtotalnbrepas = 0;
         int bigtotalnbboissons = 0;
-        double bigtotalrepasht = 0;
-        double bigtotalboissonsht = 0;
+        double bigtotalrepasttc = 0;
+        double bigtotalboissonsttc = 0;
 
         if (type.value == 16)
         {
@@ -1502,12 +1502,12 @@ public class stats2 : MonoBehaviour
                         bigtotalnbplaces += (int)totalnbs[0];
                         if (totalnbs.Count > 1)
                         {
-                            bigtotalrepasht += totalamounts[1];
+                            bigtotalrepasttc += totalamounts[1];
                             bigtotalnbrepas += (int)totalnbs[1];
                         }
                         if (totalnbs.Count > 2)
                         {
-                            bigtotalboissonsht += totalamounts[2];
+                            bigtotalboissonsttc += totalamounts[2];
                             bigtotalnbboissons += (int)totalnbs[2];
                         }
                     }
@@ -1610,8 +1610,8 @@ public class stats2 : MonoBehaviour
                 }
                 if (type.value == 1 || type.value == 12)
                 {
-                    results.text += "\n<color=black>Total repas : " + (bigtotalnbrepas).ToString() + " (" + (bigtotalrepasht).ToString("0.00") + "€ TTC)</color>";
-                    results.text += "\n<color=black>Total boissons : " + (bigtotalnbboissons).ToString() + " (" + (bigtotalboissonsht).ToString("0.00") + "€ TTC)</color>";
+                    results.text += "\n<color=black>Total repas : " + (bigtotalnbrepas).ToString() + " (" + (bigtotalrepasttc).ToString("0.00") + "€ TTC)</color>";
+                    results.text += "\n<color=black>Total boissons : " + (bigtotalnbboissons).ToString() + " (" + (bigtotalboissonsttc).ToString("0.00") + "€ TTC)</color>";
                 }
             }
             results.text += "\nFait!";
